@@ -19,6 +19,31 @@ namespace Chess
 			get { return this.squares; }
 		}
 		
+		// The display board gets the graphic setup; the virtual board only needs the squares and lists.
+		// Rectangles point into the image: pieces at Y 0-179, the two empty squares at Y 180, the
+		// board picture at Y 210.
+		public Board(bool graphics)
+		{
+			squares = new Piece[64];
+			fenHistory = new ArrayList();
+			sanHistory = new ArrayList();
+			repetitiveMoves = new Hashtable();
+			possibleMoves = new ArrayList();
+			disambiguationList = new ArrayList();
+			san = "";
+			if (graphics)
+			{
+				offImage = new Bitmap(Size.Width, Size.Height);
+				offGraphics = Graphics.FromImage(offImage);
+				bounds = new Rectangle(new Point(0, 0), Size);
+				imageBounds = new Rectangle(new Point(0, 7 * ImageDimension), Size);
+				squareBounds = new Rectangle(0, 0, ImageDimension, ImageDimension);
+				squareImageBounds = new Rectangle(0, 6 * ImageDimension, ImageDimension, ImageDimension);
+				pieceBounds = new Rectangle(0, 0, ImageDimension, ImageDimension);
+				pieceImageBounds = new Rectangle(0, 0, ImageDimension, ImageDimension);
+			}
+		}
+		
 		// FEN
 		private bool whiteTurn;
 		private bool castleWhiteKingSide;
@@ -896,12 +921,12 @@ namespace Chess
 				// move appended.
 				this.lastMove = Board.PositionToString(currentPiece.Position) + Board.PositionToString(position); // Do not put += with PositionToString in case of exception from MoveTo (e.g. Multiplayer with illegal move)
 				this.san = currentPiece.MoveTo(position);
-				// SAN ends in "=Q" style on promotion; the piece letter is added to lastMove, as
-				// e7e8Q.
+				// SAN ends in "=Q" style on promotion; the piece letter is added to lastMove in
+				// lower case, as e7e8q, the form the pawns' promotion switch reads.
 				if (this.san[this.san.Length - 2] == '=')	
 				// Promotion
 				{
-					this.lastMove += this.san[this.san.Length - 1];
+					this.lastMove += char.ToLower(this.san[this.san.Length - 1]);
 				}
 				// Append move number if white and dots if black
 				this.san = Moves + (WhiteTurn ? ". " : "... ") + this.san;

@@ -9,7 +9,7 @@ namespace Chess
 	public delegate void PlayerDelegate();
 	public delegate char PromotionDelegate();
 
-	public enum PlayerType { Human, LocalEngine, WebService }
+	public enum PlayerType { Human, LocalComputer, WebService }
 	/// <summary>
 	/// Result of a board check, including each draw rule.
 	/// </summary>

@@ -62,6 +62,7 @@ namespace Chess
 			ProcessInfo pi
 			);
 
+		[StructLayout(LayoutKind.Sequential)]
 		public class ProcessInfo
 		{
 			public IntPtr hProcess;
@@ -231,8 +232,8 @@ namespace Chess
 			// the autosave objects make the game state persistent
 			ChessEngine.AIChessEngine.LoadBook();
 			// The autosave and settings files sit in the same directory as the executing assembly.
-			autosavePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\autosave.fen";
-			settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\settings.ini";
+			autosavePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\autosave.fen";
+			settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\settings.ini";
 			// fen stays null when there is no autosave file or it can't be read. The standard
 			// start position is then used.
 			string fen = null;
@@ -897,7 +898,7 @@ namespace Chess
 		private void helpMenu_Click(Object sender , EventArgs e) 
 		{
 			// open the help page in the browser
-			Launch(@"\windows\iexplore.exe", Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\help.html");
+			Launch(@"\windows\iexplore.exe", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\help.html");
 		}// _helpMenu_Click
 
 		/// <summary>

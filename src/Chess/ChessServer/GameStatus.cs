@@ -9,7 +9,7 @@ namespace Chess.ChessServer {
 		BlackDraw,
 		WhiteResigned,
 		BlackResigned,
-		WhiteEnd,
-		BlackEnd,
+		WhiteCheckmate,
+		BlackCheckmate,
 	}
 }

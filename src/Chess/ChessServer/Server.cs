@@ -17,9 +17,15 @@ namespace Chess.ChessServer {
     [System.Web.Services.WebServiceBindingAttribute(Name="ServerSoap", Namespace="http://www.rensavia.com/chess")]
     public class Server : System.Web.Services.Protocols.SoapHttpClientProtocol {
         public Server() {
-            // The endpoint is fixed at construction. Assign Url on the instance afterwards to
-            // reach a different server.
-            this.Url = "http://seltetra.europe.webmatrixhosting.net/ChessServer/Server.asmx";
+            // The endpoint comes from the config file's appSettings, with this URL as the fallback.
+            // Assign Url on the instance afterwards to reach a different server.
+            string urlSetting = System.Configuration.ConfigurationManager.AppSettings["Chess.ChessServer.Server"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "http://seltetra.europe.webmatrixhosting.net/ChessServer/Server.asmx";
+            }
         }
 
         /// <summary>

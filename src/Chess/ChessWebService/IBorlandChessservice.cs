@@ -17,7 +17,14 @@ namespace Chess.ChessWebService {
     public class IBorlandChessservice : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         public IBorlandChessservice() {
-            this.Url = "http://www.lorlenex.com/WebServices/ChessCGIServer.exe/soap/IBorlandChess";
+            // The config file's appSettings may point the proxy elsewhere; this URL is the fallback.
+            string urlSetting = System.Configuration.ConfigurationManager.AppSettings["Chess.ChessWebService.IBorlandChessservice"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "http://www.lorlenex.com/WebServices/ChessCGIServer.exe/soap/IBorlandChess";
+            }
         }
         
         /// <summary>
