@@ -95,12 +95,19 @@ public sealed class App : IDisposable
 	/// <summary>A mouse click on a board square, at the pixels where the display shows it.</summary>
 	public void Click(string square) => Click(Display, Chess.Board.StringToPosition(square));
 
-	public void Click(Control display, int position)
+	public void Click(Control display, int position) => Drag(display, position, position);
+
+	/// <summary>Presses the mouse on one square and lets it go on another, or on the same one for a click.</summary>
+	public void Drag(Control display, int from, int to)
+	{
+		Post(() => Raise(display, "OnMouseDown", Mouse(from)));
+		Post(() => Raise(display, "OnMouseUp", Mouse(to)));
+	}
+
+	public MouseEventArgs Mouse(int position)
 	{
 		int screen = Board.Rotated ? 63 - position : position;
-		MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, screen % 8 * 30 + 15, screen / 8 * 30 + 15, 0);
-		Post(() => Raise(display, "OnMouseDown", e));
-		Post(() => Raise(display, "OnMouseUp", e));
+		return new MouseEventArgs(MouseButtons.Left, 1, screen % 8 * 30 + 15, screen / 8 * 30 + 15, 0);
 	}
 
 	public void Key(Keys key) => Do(() => Raise(Form, "OnKeyDown", new KeyEventArgs(key)));

@@ -144,16 +144,18 @@ public class PlayTests
 		}
 	}
 
-	[Fact]
-	public void OpeningAnIllegalFileKeepsThePosition()
+	[Theory]
+	[InlineData("4k3/8/8/8/8/8/8/4KK2 w - - 0 1", "No white king or too many white kings")]
+	[InlineData("not a position", "Could not open the game!")]
+	public void OpeningAnIllegalOrUnreadableFileKeepsThePosition(string content, string error)
 	{
 		string file = Path.Combine(App.Folder, "illegal.fen");
-		File.WriteAllText(file, "4k3/8/8/8/8/8/8/4KK2 w - - 0 1");
+		File.WriteAllText(file, content);
 		using (App app = new App(s => s.TwoPlayer = true))
 		{
 			app.Menu("Game", "Open...");
 			App.ChooseFile("Open", file);
-			Assert.Equal("No white king or too many white kings", App.Message());
+			Assert.Equal(error, App.Message());
 			Assert.Equal(Start, app.Board.FEN);
 		}
 	}

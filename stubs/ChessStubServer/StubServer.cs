@@ -132,7 +132,7 @@ namespace ChessStubs
 				case "NewGame":
 					Player white = FindPlayer(Arg(call, "white")), black = FindPlayer(Arg(call, "black"));
 					if (white == null || black == null)
-						throw new Exception("Player " + (white == null ? Arg(call, "white") : Arg(call, "black")) + " is not logged in");
+						throw new Exception("Player '" + (white == null ? Arg(call, "white") : Arg(call, "black")) + "' is not logged in");
 					if (white.Email != caller.Email && black.Email != caller.Email)
 						throw new Exception("You must play in the game");
 					if (white.Email == black.Email)
