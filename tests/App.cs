@@ -110,7 +110,13 @@ public sealed class App : IDisposable
 		return new MouseEventArgs(MouseButtons.Left, 1, screen % 8 * 30 + 15, screen / 8 * 30 + 15, 0);
 	}
 
-	public void Key(Keys key) => Do(() => Raise(Form, "OnKeyDown", new KeyEventArgs(key)));
+	/// <summary>A key press on the board, taken as the message loop takes it: dialog keys first, then KeyDown.</summary>
+	public void Key(Keys key) => Do(() =>
+	{
+		System.Windows.Forms.Message message = System.Windows.Forms.Message.Create(Display.Handle, 0x100, (IntPtr) key, IntPtr.Zero);
+		if (Display.PreProcessControlMessage(ref message) != PreProcessControlState.MessageProcessed)
+			typeof(Control).GetMethod("WndProc", Hidden).Invoke(Display, new object[] { message });
+	});
 
 	public static void Raise(Control control, string method, EventArgs e) =>
 		typeof(Control).GetMethod(method, Hidden).Invoke(control, new object[] { e });

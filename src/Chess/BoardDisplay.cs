@@ -87,6 +87,12 @@ namespace Chess
 		// Nothing to do because the whole control is repaint
 		protected override void OnPaintBackground(PaintEventArgs e) {}
 		
+		// On a desktop runtime the arrow keys reach KeyDown only as input keys of the control
+		protected override bool IsInputKey(Keys keyData)
+		{
+			return true;
+		}
+		
 		private void handlePointer(object o, MouseEventArgs e)
 		{
 			if (!CanReceiveInput)

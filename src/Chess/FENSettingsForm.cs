@@ -22,6 +22,7 @@ namespace Chess
 		private NumericUpDown ply;
 		private Label label4;
 		private NumericUpDown moves;
+		private Label label5;
 		private Button cancel;
 		private Button ok;
 		
@@ -87,6 +88,10 @@ namespace Chess
 			moves.Size = new Size(64, 20);
 			moves.Minimum = 1;
 			moves.Maximum = 1000;
+			Controls.Add(label5 = new Label());
+			label5.Location = new Point(24, 214);
+			label5.Size = new Size(88, 24);
+			label5.Text = "Move number";
 			
 			Controls.Add(cancel = new Button());
 			cancel.Location = new Point(16, 248);
