@@ -16,7 +16,10 @@ public class MultiplayerTests
 	{
 		App app = new App(s => { s.Username = email; s.Screenname = screenname; s.Password = "secret"; });
 		app.Menu("Game", "Multiplayer...");
-		App.Press(App.Dialog<LoginForm>(), "Login");
+		LoginForm login = App.Dialog<LoginForm>();
+		Assert.Equal("secret", login.Invoke(new Func<string>(() => App.Find<TextBox>(login, t => t.PasswordChar == '*').Text)));
+		Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(App.Folder, "settings.ini")));
+		App.Press(login, "Login");
 		return app;
 	}
 
@@ -51,6 +54,31 @@ public class MultiplayerTests
 			App.WaitFor(() => app.Form.ServerEnc == null);
 			Assert.Equal(PlayTests.Start, app.Board.FEN);
 			Assert.Equal("Human vs Computer", app.Do(() => app.Form.Text));
+		}
+		b.Logout(token);
+	}
+
+	[Fact]
+	public void AStalemateIsSentAsADraw()
+	{
+		string file = Path.Combine(App.Folder, "stalemate.fen");
+		File.WriteAllText(file, "7k/8/6Q1/8/8/8/8/K7 w - - 0 1");
+		Server b = new Server();
+		int token = b.Login("b@stalemate", "B", "secret");
+		using (App app = LogIn("a@stalemate", "A"))
+		{
+			MultiplayerForm dialog = App.Dialog<MultiplayerForm>();
+			dialog.Invoke(new Action(() => App.Find<RadioButton>(dialog, r => r.Text == "loaded game").Checked = true));
+			App.Press(dialog, "Load");
+			App.ChooseFile("Open", file);
+			Challenge(dialog, "b@stalemate");
+			Assert.Equal("A vs B", App.Message());
+			app.Click("g6");
+			app.Click("f7");
+			Assert.Equal("Stalemate!", App.Message());
+			Assert.Equal("Draw", App.Message());
+			Assert.Equal(GameStatus.WhiteDraw, b.GetStatus(token).Status);
+			App.WaitFor(() => app.Form.ServerEnc == null);
 		}
 		b.Logout(token);
 	}

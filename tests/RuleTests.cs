@@ -41,7 +41,7 @@ public class RuleTests
 	[InlineData("7k/8/6Q1/8/8/8/8/K7 w - - 0 1", "g6f7", "1. Qf7", BoardStatus.Stalemate)]
 	[InlineData("6k1/5ppp/8/8/8/8/8/K2R4 w - - 0 1", "d1d8", "1. Rd8#", BoardStatus.Checkmate)]
 	[InlineData("4k3/8/8/8/8/8/3r4/4K3 w - - 0 1", "e1d2", "1. Kxd2", BoardStatus.DrawInsufficientMaterial)]
-	[InlineData("4k3/8/8/8/8/8/8/R3K3 w Q - 100 80", "e1c1", "80. O-O-O", BoardStatus.Draw50MoveRule)]
+	[InlineData("4k3/8/8/8/8/8/8/R3K3 w Q - 99 80", "e1c1", "80. O-O-O", BoardStatus.Draw50MoveRule)]
 	[InlineData("4k3/8/8/3pP3/8/8/8/4K3 w - d6 0 1", "e5d6", "1. exd6", BoardStatus.Normal)]
 	[InlineData("4k3/8/8/8/8/8/2p5/4K3 b - - 0 1", "c2c1", "1... c1=Q+", BoardStatus.Check)]
 	public void MovesGiveTheirNotationAndStatus(string fen, string move, string san, BoardStatus status)

@@ -748,7 +748,7 @@ namespace Chess
 				{
 					this.status = BoardStatus.DrawInsufficientMaterial;
 				}
-				else if (this.Ply > 100)
+				else if (this.Ply >= 100)
 				{
 					this.status = BoardStatus.Draw50MoveRule;
 				}
@@ -950,9 +950,9 @@ namespace Chess
 					return ModifiedStatus.Change;
 				}
 				// Draw
-				if (this.DrawByInsufficentMaterial() || this.Ply > 100)
+				if (this.DrawByInsufficentMaterial() || this.Ply >= 100)
 				{
-					this.status = this.Ply > 100 ? BoardStatus.Draw50MoveRule : BoardStatus.DrawInsufficientMaterial;
+					this.status = this.Ply >= 100 ? BoardStatus.Draw50MoveRule : BoardStatus.DrawInsufficientMaterial;
 					SetBoard();
 					return ModifiedStatus.Change;
 				}

@@ -113,8 +113,8 @@ namespace Chess
 					MessageBox.Show("Stalemate!", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 					if(serverEnc != null)
 						serverEnc.Game.Status = serverEnc.White ?
-							ChessServer.GameStatus.WhiteCheckmate :
-							ChessServer.GameStatus.BlackCheckmate;
+							ChessServer.GameStatus.WhiteDraw :
+							ChessServer.GameStatus.BlackDraw;
 					else
 						EndGame();
                     break;
@@ -125,8 +125,8 @@ namespace Chess
                     MessageBox.Show("Draw by repetition!", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 					if(serverEnc != null)
 						serverEnc.Game.Status = serverEnc.White ?
-							ChessServer.GameStatus.WhiteCheckmate :
-							ChessServer.GameStatus.BlackCheckmate;
+							ChessServer.GameStatus.WhiteDraw :
+							ChessServer.GameStatus.BlackDraw;
 					else
 						EndGame();
 					break;
@@ -137,8 +137,8 @@ namespace Chess
                     MessageBox.Show("Draw by 50 move rule!", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 					if(serverEnc != null)
 						serverEnc.Game.Status = serverEnc.White ?
-							ChessServer.GameStatus.WhiteCheckmate :
-							ChessServer.GameStatus.BlackCheckmate;
+							ChessServer.GameStatus.WhiteDraw :
+							ChessServer.GameStatus.BlackDraw;
 					else
 						EndGame();
                     break;
@@ -149,8 +149,8 @@ namespace Chess
 					MessageBox.Show("Draw by insufficient material!", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 					if(serverEnc != null)
 						serverEnc.Game.Status = serverEnc.White ?
-							ChessServer.GameStatus.WhiteCheckmate :
-							ChessServer.GameStatus.BlackCheckmate;
+							ChessServer.GameStatus.WhiteDraw :
+							ChessServer.GameStatus.BlackDraw;
 					else
 						EndGame();
                     break;

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Chess
 {
@@ -103,9 +105,10 @@ namespace Chess
 			{
 				// A missing, short or unreadable file falls through to the defaults below instead
 				// of failing.
+				BinaryReader r = null;
 				try
 				{
-					BinaryReader r = new BinaryReader(
+					r = new BinaryReader(
 						new FileStream(settingsPath, FileMode.Open));
 
 					TwoPlayer = r.ReadBoolean();
@@ -115,7 +118,7 @@ namespace Chess
 					UseCursor = r.ReadBoolean();
 					Username = r.ReadString();
 					Screenname = r.ReadString();
-					Password = r.ReadString();
+					Password = Unprotect(r.ReadString());
 					OrigImg = r.ReadBoolean();
 					RotatedBoard = r.ReadBoolean();
 
@@ -124,6 +127,8 @@ namespace Chess
 				}
 				catch (Exception)
 				{
+					if (r != null)
+						r.Close();
 				}
 			}
 
@@ -156,7 +161,7 @@ namespace Chess
 				w.Write(UseCursor);
 				w.Write(Username);
 				w.Write(Screenname);
-				w.Write(Password);
+				w.Write(Protect(Password));
 				w.Write(OrigImg);
 				w.Write(RotatedBoard);
 
@@ -165,6 +170,31 @@ namespace Chess
 			}
 			catch (Exception)
 			{
+			}
+		}
+
+		/// <summary>
+		/// The password is stored encrypted for the current user, so only that user can read it
+		/// back from the file.
+		/// </summary>
+		private static string Protect(string password)
+		{
+			return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+		}
+
+		/// <summary>
+		/// A stored value that does not decrypt was written in plain text by an older version and
+		/// is taken as it is.
+		/// </summary>
+		private static string Unprotect(string stored)
+		{
+			try
+			{
+				return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+			}
+			catch (Exception)
+			{
+				return stored;
 			}
 		}
 	}

@@ -41,11 +41,13 @@ namespace MultiplayerChess
         public override string Email
         {
             get { return email; }
+            set { email = value; }
         }
 
         public override string ScreenName
         {
             get { return screenname; }
+            set { screenname = value; }
         }        
 
         /// <summary>

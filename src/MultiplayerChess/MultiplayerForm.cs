@@ -213,7 +213,7 @@ namespace MultiplayerChess
 					break;
 				}
 
-				if (serverEnc.Game != null)
+				if (serverEnc.Game != null && isRunning)
 				{
 					// Runs synchronously, so the main form is in multiplayer mode and this dialog
 					// is closed before the message box appears.
