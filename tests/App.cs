@@ -146,8 +146,8 @@ public sealed class App : IDisposable
 		return text;
 	}
 
-	/// <summary>A button of a dialog, by its text, clicked on the dialog's thread.</summary>
-	public static void Press(Form dialog, string text) =>
+	/// <summary>A button of a dialog, by its text, clicked on the dialog's thread; the result tells when the click is done.</summary>
+	public static IAsyncResult Press(Form dialog, string text) =>
 		dialog.BeginInvoke(new Action(() => Find<Button>(dialog, b => b.Text == text).PerformClick()));
 
 	/// <summary>Types a full path into the program's open or save file dialog and confirms it.</summary>

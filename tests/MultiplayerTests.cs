@@ -12,6 +12,9 @@ using Xunit;
 [Collection("program")]
 public class MultiplayerTests
 {
+	/// <summary>Player B's client reads the server's address from the program's config, which App sets up.</summary>
+	public MultiplayerTests() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(App).TypeHandle);
+
 	static App LogIn(string email, string screenname)
 	{
 		App app = new App(s => { s.Username = email; s.Screenname = screenname; s.Password = "secret"; });
@@ -27,6 +30,22 @@ public class MultiplayerTests
 	{
 		dialog.Invoke(new Action(() => App.Find<TextBox>(dialog, t => true).Text = opponent));
 		App.Press(dialog, "Start game");
+	}
+
+	/// <summary>Challenges the opponent to the position in a loaded FEN file, playing the given colour.</summary>
+	static void ChallengeToLoadedGame(MultiplayerForm dialog, string colour, string fen, string opponent)
+	{
+		string file = Path.Combine(App.Folder, opponent + ".fen");
+		File.WriteAllText(file, fen);
+		dialog.Invoke(new Action(() =>
+		{
+			App.Find<RadioButton>(dialog, r => r.Text == colour).Checked = true;
+			App.Find<RadioButton>(dialog, r => r.Text == "loaded game").Checked = true;
+		}));
+		IAsyncResult load = App.Press(dialog, "Load");
+		App.ChooseFile("Open", file);
+		App.WaitFor(() => load.IsCompleted);
+		Challenge(dialog, opponent);
 	}
 
 	[Fact]
@@ -61,17 +80,11 @@ public class MultiplayerTests
 	[Fact]
 	public void AStalemateIsSentAsADraw()
 	{
-		string file = Path.Combine(App.Folder, "stalemate.fen");
-		File.WriteAllText(file, "7k/8/6Q1/8/8/8/8/K7 w - - 0 1");
 		Server b = new Server();
 		int token = b.Login("b@stalemate", "B", "secret");
 		using (App app = LogIn("a@stalemate", "A"))
 		{
-			MultiplayerForm dialog = App.Dialog<MultiplayerForm>();
-			dialog.Invoke(new Action(() => App.Find<RadioButton>(dialog, r => r.Text == "loaded game").Checked = true));
-			App.Press(dialog, "Load");
-			App.ChooseFile("Open", file);
-			Challenge(dialog, "b@stalemate");
+			ChallengeToLoadedGame(App.Dialog<MultiplayerForm>(), "whites", "7k/8/6Q1/8/8/8/8/K7 w - - 0 1", "b@stalemate");
 			Assert.Equal("A vs B", App.Message());
 			app.Click("g6");
 			app.Click("f7");
@@ -86,8 +99,6 @@ public class MultiplayerTests
 	[Fact]
 	public void CancelGoesBackAndALoadedGameEndsInADraw()
 	{
-		string file = Path.Combine(App.Folder, "loaded.fen");
-		File.WriteAllText(file, "4k3/8/8/8/8/8/4P3/4K3 b - - 0 30");
 		Server b = new Server();
 		int token = b.Login("b@draw", "B", "secret");
 		using (App app = LogIn("a@draw", "A"))
@@ -97,15 +108,7 @@ public class MultiplayerTests
 			App.WaitFor(() => app.Form.ServerEnc == null && !cancelled.Visible);
 			app.Menu("Game", "Multiplayer...");
 			App.Press(App.Dialog<LoginForm>(), "Login");
-			MultiplayerForm dialog = App.Dialog<MultiplayerForm>();
-			dialog.Invoke(new Action(() =>
-			{
-				App.Find<RadioButton>(dialog, r => r.Text == "blacks").Checked = true;
-				App.Find<RadioButton>(dialog, r => r.Text == "loaded game").Checked = true;
-			}));
-			App.Press(dialog, "Load");
-			App.ChooseFile("Open", file);
-			Challenge(dialog, "b@draw");
+			ChallengeToLoadedGame(App.Dialog<MultiplayerForm>(), "blacks", "4k3/8/8/8/8/8/4P3/4K3 b - - 0 30", "b@draw");
 			Assert.Equal("B vs A", App.Message());
 			Assert.Equal("4k3/8/8/8/8/8/4P3/4K3 b - - 0 30", app.Board.FEN);
 			app.Menu("Game", "Draw");
