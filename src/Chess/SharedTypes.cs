@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-using Chess.ChessServer;
-
 namespace Chess
 {
 	/// <summary>
