@@ -342,13 +342,13 @@ namespace Chess
 			{
 				Board.FromFEN(
 					fen == null ?
-					"rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1" :
+					Board.StartingFEN :
 					fen);
 			}
 			catch(Exception)
 			{
 				// Falls back to the start position if the autosaved text can't be parsed.
-				Board.FromFEN("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1");// if the autosaved FEN was bad for any reason
+				Board.FromFEN(Board.StartingFEN);// if the autosaved FEN was bad for any reason
 			}
 
 			SetTurnInformation();
@@ -423,7 +423,7 @@ namespace Chess
 		{
 			// restart the game
 			Board.ClearHistory();
-			Board.FromFEN("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1");
+			Board.FromFEN(Board.StartingFEN);
 			boardDisplay.Refresh();
 			SetTurnInformation();
 
@@ -860,12 +860,12 @@ namespace Chess
 			{
 				Board.FromFEN(
 					fen == null ?
-					"rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1" :
+					Board.StartingFEN :
 					fen);
 			}
 			catch(Exception)
 			{
-				Board.FromFEN("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1");// if the autosaved FEN was bad for any reason
+				Board.FromFEN(Board.StartingFEN);// if the autosaved FEN was bad for any reason
 			}
 			boardDisplay.Refresh();
 			SetTurnInformation();

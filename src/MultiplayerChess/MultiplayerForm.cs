@@ -125,7 +125,7 @@ namespace MultiplayerChess
 			// Set before the thread starts, because run() exits as soon as it reads false.
 			isRunning = true;
 			// Starting position; sent for a loaded game until a file has been read successfully.
-			fen = "rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1";
+			fen = Board.StartingFEN;
 			startHandler = new EventHandler(StartGame);
 			stopHandler = new EventHandler(StopGame);
 			closeHandler = new EventHandler(Close);
@@ -151,7 +151,7 @@ namespace MultiplayerChess
 				// name. On failure the dialog stays open and polling goes on.
 				serverEnc.Server.NewGame(white.Checked? serverEnc.Messenger.Email: buddy.Text.Trim(),
 					black.Checked? serverEnc.Messenger.Email: buddy.Text.Trim(),
-					newGame.Checked? "rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1": fen,
+					newGame.Checked? Board.StartingFEN: fen,
 					serverEnc.Token);
 			}
 			catch (System.Web.Services.Protocols.SoapException exception)
