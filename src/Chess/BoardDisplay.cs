@@ -102,7 +102,7 @@ namespace Chess
 			
 			// Pixel to screen square: a click at (95, 40) gives 1 * 8 + 3 = 11; 63 - position maps
 			// it back to a board square when the board is rotated.
-			int position = (e.Y / 30) * 8 + e.X / 30;
+			int position = (e.Y / Board.ImageDimension) * 8 + e.X / Board.ImageDimension;
 			this.Select(board.Rotated ? 63 - position : position);
 		}
 		
@@ -120,7 +120,7 @@ namespace Chess
 						cursor.Position -= 8;
 						// The 30x60 rectangle spans the new square and the one below it, so the
 						// old cursor image is erased too.
-						Invalidate(new Rectangle(cursor.Position % 8 * 30, cursor.Position / 8 * 30, 30, 60));
+						Invalidate(new Rectangle(cursor.Position % 8 * Board.ImageDimension, cursor.Position / 8 * Board.ImageDimension, Board.ImageDimension, 2 * Board.ImageDimension));
 						Update();
 					}
 					break;
@@ -129,7 +129,7 @@ namespace Chess
 					{
 						cursor.Position += 8;
 						// Starts one row above the new position to include the square just left.
-						Invalidate(new Rectangle(cursor.Position % 8 * 30, (cursor.Position / 8 - 1) * 30, 30, 60));
+						Invalidate(new Rectangle(cursor.Position % 8 * Board.ImageDimension, (cursor.Position / 8 - 1) * Board.ImageDimension, Board.ImageDimension, 2 * Board.ImageDimension));
 						Update();
 					}
 					break;
@@ -137,7 +137,7 @@ namespace Chess
 					if (cursor.Position % 8 > 0)
 					{
 						cursor.Position--;
-						Invalidate(new Rectangle(cursor.Position % 8 * 30, cursor.Position / 8 * 30, 60, 30));
+						Invalidate(new Rectangle(cursor.Position % 8 * Board.ImageDimension, cursor.Position / 8 * Board.ImageDimension, 2 * Board.ImageDimension, Board.ImageDimension));
 						Update();
 					}
 					break;
@@ -147,7 +147,7 @@ namespace Chess
 						cursor.Position++;
 						// Starts one column left of the new position to include the square just
 						// left.
-						Invalidate(new Rectangle((cursor.Position - 1) % 8 * 30, cursor.Position / 8 * 30, 60, 30));
+						Invalidate(new Rectangle((cursor.Position - 1) % 8 * Board.ImageDimension, cursor.Position / 8 * Board.ImageDimension, 2 * Board.ImageDimension, Board.ImageDimension));
 						Update();
 					}
 					break;

@@ -49,7 +49,7 @@ namespace Chess
 			{
 				return -1;
 			}
-			int position = (y / 30) * 8 + x / 30;
+			int position = (y / Board.ImageDimension) * 8 + x / Board.ImageDimension;
 			return board.Rotated ? 63 - position : position;
 		}
 		

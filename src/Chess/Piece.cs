@@ -65,12 +65,12 @@ namespace Chess
         public virtual Rectangle DrawPiece()
         {
             if ((Board.File(Position) + Board.Rank(Position))%2 == 1)
-                board.pieceImageBounds.X += 30;
+                board.pieceImageBounds.X += Board.ImageDimension;
             if (Selected)
-                board.pieceImageBounds.X += 60;
+                board.pieceImageBounds.X += 2 * Board.ImageDimension;
             // rotate the board for the player with BLACK pieces
-            board.pieceBounds.X = Board.File(board.Rotated ? 63 - Position : Position) * 30;
-            board.pieceBounds.Y = Board.Rank(board.Rotated ? 63 - Position : Position) * 30;
+            board.pieceBounds.X = Board.File(board.Rotated ? 63 - Position : Position) * Board.ImageDimension;
+            board.pieceBounds.Y = Board.Rank(board.Rotated ? 63 - Position : Position) * Board.ImageDimension;
             board.OffGraphics.DrawImage(board.Images, board.pieceBounds, board.pieceImageBounds, GraphicsUnit.Pixel);
             return board.pieceBounds;
         } // DrawPiece

@@ -32,7 +32,7 @@ namespace Chess
 		public void Draw(Graphics graphics)
 		{
 			// Each square is 30 pixels, so position 11 draws at (90, 30).
-			graphics.DrawImage(images[activeImage], position % 8 * 30, position / 8 * 30);
+			graphics.DrawImage(images[activeImage], position % 8 * Board.ImageDimension, position / 8 * Board.ImageDimension);
 		}
 	}
 }

@@ -38,19 +38,19 @@ namespace Chess
 		public void Draw(Graphics g)
 		{
 			// Position counts squares row by row, 8 per row: 10 gives x 60, y 30.
-			x = Position % 8 * 30;
-			y = Position / 8 * 30;
+			x = Position % 8 * Board.ImageDimension;
+			y = Position / 8 * Board.ImageDimension;
 			
 			// Each corner is a 3x10 vertical bar plus a 7x3 horizontal bar beside it.
 			g.FillRectangle(brush, x, y, width, length);
 			g.FillRectangle(brush, x + width, y, length - width, width);
-			g.FillRectangle(brush, x + 30 - width, y, width, length);
-			g.FillRectangle(brush, x + 30 - length, y, length - width, width);
+			g.FillRectangle(brush, x + Board.ImageDimension - width, y, width, length);
+			g.FillRectangle(brush, x + Board.ImageDimension - length, y, length - width, width);
 
-			g.FillRectangle(brush, x, y + 30 - length, width, length);
-			g.FillRectangle(brush, x + width, y + 30 - width, length - width, width);
-			g.FillRectangle(brush, x + 30 - width, y + 30 - length, width, length);
-			g.FillRectangle(brush, x + 30 - length, y + 30 - width, length - width, width);
+			g.FillRectangle(brush, x, y + Board.ImageDimension - length, width, length);
+			g.FillRectangle(brush, x + width, y + Board.ImageDimension - width, length - width, width);
+			g.FillRectangle(brush, x + Board.ImageDimension - width, y + Board.ImageDimension - length, width, length);
+			g.FillRectangle(brush, x + Board.ImageDimension - length, y + Board.ImageDimension - width, length - width, width);
 		}
 	}
 }
