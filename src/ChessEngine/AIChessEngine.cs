@@ -104,18 +104,18 @@ namespace ChessEngine
         {
             if (position < 0 || position > 63)
                 return null;
-            return ((char)((position & 7) + 97)).ToString() + (char)(56 - (position >> 3));
+            return ((char)((position & 7) + 'a')).ToString() + (char)('8' - (position >> 3));
         }
 
         /// <summary>
-        /// Inverse of PositionToString: "e2" gives 4 + ((56 - '2') &lt;&lt; 3) = 4 + 48 = 52.
+        /// Inverse of PositionToString: "e2" gives 4 + (('8' - '2') &lt;&lt; 3) = 4 + 48 = 52.
         /// Anything other than a file letter followed by a rank digit returns -1.
         /// </summary>
         public static int StringToPosition(string s)
         {
             if (s.Length != 2 || s[0] < 'a' || s[0] > 'h' || s[1] < '1' || s[1] > '8')
                 return -1;
-            return s[0] - 97 + ((56 - s[1]) << 3);
+            return s[0] - 'a' + (('8' - s[1]) << 3);
         }
 
         /// <summary>
