@@ -315,7 +315,7 @@ namespace Chess
             tail                    = "";
             Piece enemy             = board.Squares[to];
             // Taken before Position changes, because capture notation starts with the origin file.
-            char piece              = Board.PositionToString(Position)[0];
+            char file               = Board.PositionToString(Position)[0];
             // Row 7 is the first rank, where black promotes.
             if (Board.Rank(to) != 7)
             {
@@ -328,9 +328,8 @@ namespace Chess
             else
             {
                 // Any letter other than n, b, q or r promotes to a queen.
-                char nextMove = board.BlackPromotion();
                 Piece newPiece;
-                switch (nextMove)
+                switch (board.BlackPromotion())
                 {
                     case 'n':
                         tail        = "=N";
@@ -374,7 +373,7 @@ namespace Chess
                 else if (to == 63)
                     board.CastleWhiteKingSide = false;
             }
-            return piece + "x" + Board.PositionToString(to) + tail;
+            return file + "x" + Board.PositionToString(to) + tail;
         } // MoveTo
     } // BlackPawn
 

@@ -287,7 +287,7 @@ namespace Chess
 			board.EP = Board.Rank(Position) == 6 && Board.Rank(to) == 4 ? to + 8 : -1;
 			string s = "";
 			Piece p = board.Squares[to];
-			char c1 = Board.PositionToString(Position)[0];
+			char file = Board.PositionToString(Position)[0];
 			// Reaching rank 0 is a promotion; any choice but n, b or r becomes a queen.
 			if (Board.Rank(to) != 0)
 			{
@@ -300,9 +300,7 @@ namespace Chess
 			else
 			{
 				WhitePiece piece;
-				char c;
-				c = board.WhitePromotion();
-				switch (c)
+				switch (board.WhitePromotion())
 				{
 					case 'n': s = "=N"; piece = new WhiteKnight(board); break;
 					case 'b': s = "=B"; piece = new WhiteBishop(board); break;
@@ -326,7 +324,7 @@ namespace Chess
 				else if (to == 7)
 				{ board.CastleBlackKingSide = false; }
 			}
-			return c1 + "x" + Board.PositionToString(to) + s;
+			return file + "x" + Board.PositionToString(to) + s;
 		}
 	}
 

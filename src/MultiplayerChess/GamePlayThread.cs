@@ -62,10 +62,10 @@ namespace MultiplayerChess
 		
 		void run()
 		{
-			int	t1, t2;
+			int	begin, remaining;
 			while (isRunning)
 			{
-				t1 = Environment.TickCount;
+				begin = Environment.TickCount;
 				SimpleStatusGame game = null;
 				bool isNew = false;
 				try
@@ -94,10 +94,10 @@ namespace MultiplayerChess
 						return;
 					}
 				}
-				t2 = delay - Environment.TickCount + t1;
-				if (t2 > 0)
+				remaining = delay - Environment.TickCount + begin;
+				if (remaining > 0)
 				{
-					Thread.Sleep(t2);
+					Thread.Sleep(remaining);
 				}
 			}
 		}

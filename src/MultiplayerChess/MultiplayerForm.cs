@@ -170,11 +170,11 @@ namespace MultiplayerChess
 		/// </summary>
 		void run()
 		{
-			int	t1, t2;
+			int	begin, remaining;
 			int delay = 2000;
 			while (isRunning)
 			{
-				t1 = Environment.TickCount;
+				begin = Environment.TickCount;
 
 				while (true)
 				{
@@ -225,10 +225,10 @@ namespace MultiplayerChess
 				{
 					// Sleeps for what is left of the 2000 ms: a 300 ms request sleeps 1700 ms. The
 					// int subtraction still gives the elapsed time when TickCount wraps.
-					t2 = delay - Environment.TickCount + t1;
-					if (t2 > 0)
+					remaining = delay - Environment.TickCount + begin;
+					if (remaining > 0)
 					{
-						Thread.Sleep(t2);
+						Thread.Sleep(remaining);
 					}
 				}
 			}
