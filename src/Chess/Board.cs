@@ -656,7 +656,7 @@ namespace Chess
 				}
 				else if (fen[j] >= '1' && fen[j] <= '8')
 				{
-					i += (int) fen[j] - '0';
+					i += fen[j] - '0';
 				}
 			}
 			++j;
@@ -744,7 +744,7 @@ namespace Chess
 			else
 			{
 				// To avoid calling methods for ordinary game, we check the events in the same order as in the FIDE rules
-				if (DrawByInsufficentMaterial())
+				if (DrawByInsufficientMaterial())
 				{
 					this.status = BoardStatus.DrawInsufficientMaterial;
 				}
@@ -950,7 +950,7 @@ namespace Chess
 					return ModifiedStatus.Change;
 				}
 				// Draw
-				if (this.DrawByInsufficentMaterial() || this.Ply >= 100)
+				if (this.DrawByInsufficientMaterial() || this.Ply >= 100)
 				{
 					this.status = this.Ply >= 100 ? BoardStatus.Draw50MoveRule : BoardStatus.DrawInsufficientMaterial;
 					SetBoard();
@@ -1011,7 +1011,7 @@ namespace Chess
 		/// Returns false as soon as any pawn, rook, queen, or a second knight or bishop of one side
 		/// is seen.
 		/// </summary>
-		private bool DrawByInsufficentMaterial()
+		private bool DrawByInsufficientMaterial()
 		{
 			bool whiteBishopDark = false, whiteBishopLight = false, whiteKnight = false, whiteKing = false, 
 				 blackBishopDark = false, blackBishopLight = false, blackKnight = false, blackKing = false;

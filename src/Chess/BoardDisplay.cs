@@ -67,7 +67,7 @@ namespace Chess
 			this.form = form;
 			board = new Board(true);
 			
-			Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+			Assembly assembly = Assembly.GetExecutingAssembly();
 			board.Images = new Bitmap(assembly.GetManifestResourceStream(form.Settings.OrigImg ? "Chess.original.png" : "Chess.blue&white.png"));
 			board.Rotated = form.Settings.RotatedBoard;
 			base.Size = board.Size;

@@ -55,7 +55,7 @@ namespace Chess
 			boardDisplay.Invoke(this.selectHandler);
 			
 			// Leaves the first click visible before the second one finishes the move.
-			System.Threading.Thread.Sleep(pause);
+			Thread.Sleep(pause);
 			
 			this.position = Board.StringToPosition(move.Substring(2, 2));
 			boardDisplay.Invoke(this.selectHandler);

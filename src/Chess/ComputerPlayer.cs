@@ -53,7 +53,7 @@ namespace Chess
 			// autosaved position is loaded at start.
 			this.position = Board.StringToPosition(move.Substring(0, 2));
 			boardDisplay.Form.Invoke(this.selectHandler);
-			System.Threading.Thread.Sleep(BuddyPlayer.pause);
+			Thread.Sleep(BuddyPlayer.pause);
 			this.position = Board.StringToPosition(move.Substring(2, 2));
 			boardDisplay.Form.Invoke(this.selectHandler);
 		}

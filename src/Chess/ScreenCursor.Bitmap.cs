@@ -21,7 +21,7 @@ namespace Chess
 		
 		public ScreenCursor()
 		{
-			Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+			Assembly assembly = Assembly.GetExecutingAssembly();
 			images = new Bitmap[1];
 			images[0] = new Bitmap(assembly.GetManifestResourceStream("Chess.cursor.bmp"));
 			images[0].MakeTransparent(Color.Magenta);

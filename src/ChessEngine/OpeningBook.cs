@@ -23,7 +23,6 @@ namespace ChessEngine
 			
 			// initialize the book
 			BinaryReader reader = new BinaryReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("Chess.book.bin"));
-			Type type = ((byte)0).GetType();
 			int val;
 			byte move;
 			ArrayList list = new ArrayList(50);
@@ -38,7 +37,7 @@ namespace ChessEngine
 						list.Add(move);
 					}
 					// ToArray with the byte type yields byte[], which is what GetMove casts to.
-					book.Add(val, list.ToArray(type));
+					book.Add(val, list.ToArray(typeof(byte)));
 				}
 			}
 			catch (EndOfStreamException)
